@@ -240,7 +240,14 @@ namespace WelveVia
 			// Writes and flushes fail with a timeout after 3 s.
 			this._myCom.ReadTimeout = 3000;
 			this._myCom.WriteTimeout = 3000;
-			this._myCom.DiscardNull = true;
+			try
+			{
+				this._myCom.DiscardNull = true;
+			}
+			catch (NotImplementedException)
+			{
+				// Mono has no DiscardNull; Receive drops NUL itself.
+			}
 			this._myCom.RtsEnable = false;//for RS-485 comms
 			this._myCom.DtrEnable = true;//for RS-232, wake up device
 		}
