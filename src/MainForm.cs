@@ -11,38 +11,38 @@ namespace WelveVia
 	/// </summary>
 	public class MainForm : System.Windows.Forms.Form
 	{
-		private System.Windows.Forms.Label portLabel;
-		private System.Windows.Forms.ComboBox portCombo;
-		private System.Windows.Forms.Label baudLabel;
-		private System.Windows.Forms.ComboBox baudCombo;
-		private System.Windows.Forms.Label dataBitsLabel;
-		private System.Windows.Forms.NumericUpDown dataBitsUpDown;
-		private System.Windows.Forms.Label parityLabel;
-		private System.Windows.Forms.ComboBox parityCombo;
-		private System.Windows.Forms.Label stopBitsLabel;
-		private System.Windows.Forms.ComboBox stopBitsCombo;
-		private System.Windows.Forms.Label handshakeLabel;
-		private System.Windows.Forms.ComboBox handshakeCombo;
-		private System.Windows.Forms.Label charDelayLabel;
-		private System.Windows.Forms.NumericUpDown charDelayUpDown;
-		private System.Windows.Forms.Label lineDelayLabel;
-		private System.Windows.Forms.NumericUpDown lineDelayUpDown;
-		private System.Windows.Forms.Label terminatorLabel;
-		private System.Windows.Forms.ComboBox terminatorCombo;
-		private System.Windows.Forms.Button connectBtn;
-		private System.Windows.Forms.Button disconnectBtn;
-		private System.Windows.Forms.TextBox inputTextBox;
-		private System.Windows.Forms.Button sendBtn;
-		private System.Windows.Forms.Button sendDataBtn;
-		private System.Windows.Forms.Button sendFileBtn;
-		private System.Windows.Forms.Button firmwareBtn;
-		private System.Windows.Forms.Button clearBtn;
-		private System.Windows.Forms.Button captureBtn;
-		private System.Windows.Forms.TextBox receivedTextBox;
-		private System.Windows.Forms.TextBox sentTextBox;
-		private System.Windows.Forms.Label statusLabel;
-		private System.Windows.Forms.Timer statusTimer;
-		private System.ComponentModel.IContainer components = null;
+		private Label portLabel;
+		private ComboBox portCombo;
+		private Label baudLabel;
+		private ComboBox baudCombo;
+		private Label dataBitsLabel;
+		private NumericUpDown dataBitsUpDown;
+		private Label parityLabel;
+		private ComboBox parityCombo;
+		private Label stopBitsLabel;
+		private ComboBox stopBitsCombo;
+		private Label handshakeLabel;
+		private ComboBox handshakeCombo;
+		private Label charDelayLabel;
+		private NumericUpDown charDelayUpDown;
+		private Label lineDelayLabel;
+		private NumericUpDown lineDelayUpDown;
+		private Label terminatorLabel;
+		private ComboBox terminatorCombo;
+		private Button connectBtn;
+		private Button disconnectBtn;
+		private TextBox inputTextBox;
+		private Button sendBtn;
+		private Button sendDataBtn;
+		private Button sendFileBtn;
+		private Button firmwareBtn;
+		private Button clearBtn;
+		private Button captureBtn;
+		private TextBox receivedTextBox;
+		private TextBox sentTextBox;
+		private Label statusLabel;
+		private Timer statusTimer;
+		private IContainer components = null;
 
 		/// <summary>
 		/// The line terminators in the order of terminatorCombo's items.
@@ -76,60 +76,57 @@ namespace WelveVia
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.components = new System.ComponentModel.Container();
-			this.portLabel = new System.Windows.Forms.Label();
-			this.portCombo = new System.Windows.Forms.ComboBox();
-			this.baudLabel = new System.Windows.Forms.Label();
-			this.baudCombo = new System.Windows.Forms.ComboBox();
-			this.dataBitsLabel = new System.Windows.Forms.Label();
-			this.dataBitsUpDown = new System.Windows.Forms.NumericUpDown();
-			this.parityLabel = new System.Windows.Forms.Label();
-			this.parityCombo = new System.Windows.Forms.ComboBox();
-			this.stopBitsLabel = new System.Windows.Forms.Label();
-			this.stopBitsCombo = new System.Windows.Forms.ComboBox();
-			this.handshakeLabel = new System.Windows.Forms.Label();
-			this.handshakeCombo = new System.Windows.Forms.ComboBox();
-			this.charDelayLabel = new System.Windows.Forms.Label();
-			this.charDelayUpDown = new System.Windows.Forms.NumericUpDown();
-			this.lineDelayLabel = new System.Windows.Forms.Label();
-			this.lineDelayUpDown = new System.Windows.Forms.NumericUpDown();
-			this.terminatorLabel = new System.Windows.Forms.Label();
-			this.terminatorCombo = new System.Windows.Forms.ComboBox();
-			this.connectBtn = new System.Windows.Forms.Button();
-			this.disconnectBtn = new System.Windows.Forms.Button();
-			this.inputTextBox = new System.Windows.Forms.TextBox();
-			this.sendBtn = new System.Windows.Forms.Button();
-			this.sendDataBtn = new System.Windows.Forms.Button();
-			this.sendFileBtn = new System.Windows.Forms.Button();
-			this.firmwareBtn = new System.Windows.Forms.Button();
-			this.clearBtn = new System.Windows.Forms.Button();
-			this.captureBtn = new System.Windows.Forms.Button();
-			this.receivedTextBox = new System.Windows.Forms.TextBox();
-			this.sentTextBox = new System.Windows.Forms.TextBox();
-			this.statusLabel = new System.Windows.Forms.Label();
-			this.statusTimer = new System.Windows.Forms.Timer(this.components);
-			((System.ComponentModel.ISupportInitialize)(this.dataBitsUpDown)).BeginInit();
-			((System.ComponentModel.ISupportInitialize)(this.charDelayUpDown)).BeginInit();
-			((System.ComponentModel.ISupportInitialize)(this.lineDelayUpDown)).BeginInit();
+			this.components = new Container();
+			this.portLabel = new Label();
+			this.portCombo = new ComboBox();
+			this.baudLabel = new Label();
+			this.baudCombo = new ComboBox();
+			this.dataBitsLabel = new Label();
+			this.dataBitsUpDown = new NumericUpDown();
+			this.parityLabel = new Label();
+			this.parityCombo = new ComboBox();
+			this.stopBitsLabel = new Label();
+			this.stopBitsCombo = new ComboBox();
+			this.handshakeLabel = new Label();
+			this.handshakeCombo = new ComboBox();
+			this.charDelayLabel = new Label();
+			this.charDelayUpDown = new NumericUpDown();
+			this.lineDelayLabel = new Label();
+			this.lineDelayUpDown = new NumericUpDown();
+			this.terminatorLabel = new Label();
+			this.terminatorCombo = new ComboBox();
+			this.connectBtn = new Button();
+			this.disconnectBtn = new Button();
+			this.inputTextBox = new TextBox();
+			this.sendBtn = new Button();
+			this.sendDataBtn = new Button();
+			this.sendFileBtn = new Button();
+			this.firmwareBtn = new Button();
+			this.clearBtn = new Button();
+			this.captureBtn = new Button();
+			this.receivedTextBox = new TextBox();
+			this.sentTextBox = new TextBox();
+			this.statusLabel = new Label();
+			this.statusTimer = new Timer(this.components);
 			this.SuspendLayout();
 			// 
 			// portLabel
 			// 
 			this.portLabel.AutoSize = true;
-			this.portLabel.Location = new System.Drawing.Point(12, 12);
+			this.portLabel.Location = new Point(12, 12);
 			this.portLabel.Name = "portLabel";
 			this.portLabel.Text = "Port:";
 			// 
 			// portCombo
 			// 
-			this.portCombo.Location = new System.Drawing.Point(12, 28);
+			this.portCombo.Location = new Point(12, 28);
 			this.portCombo.Name = "portCombo";
-			this.portCombo.Size = new System.Drawing.Size(160, 21);
+			this.portCombo.Size = new Size(160, 21);
 			// 
 			// baudLabel
 			// 
 			this.baudLabel.AutoSize = true;
-			this.baudLabel.Location = new System.Drawing.Point(180, 12);
+			this.baudLabel.Location = new Point(180, 12);
 			this.baudLabel.Name = "baudLabel";
 			this.baudLabel.Text = "Baud Rate:";
 			// 
@@ -137,211 +134,211 @@ namespace WelveVia
 			// 
 			this.baudCombo.Items.AddRange(new object[] {
 				"1200", "2400", "4800", "9600", "19200", "38400", "57600", "115200"});
-			this.baudCombo.Location = new System.Drawing.Point(180, 28);
+			this.baudCombo.Location = new Point(180, 28);
 			this.baudCombo.Name = "baudCombo";
-			this.baudCombo.Size = new System.Drawing.Size(80, 21);
+			this.baudCombo.Size = new Size(80, 21);
 			this.baudCombo.Text = "9600";
 			// 
 			// dataBitsLabel
 			// 
 			this.dataBitsLabel.AutoSize = true;
-			this.dataBitsLabel.Location = new System.Drawing.Point(268, 12);
+			this.dataBitsLabel.Location = new Point(268, 12);
 			this.dataBitsLabel.Name = "dataBitsLabel";
 			this.dataBitsLabel.Text = "Data Bits:";
 			// 
 			// dataBitsUpDown
 			// 
-			this.dataBitsUpDown.Location = new System.Drawing.Point(268, 28);
+			this.dataBitsUpDown.Location = new Point(268, 28);
 			this.dataBitsUpDown.Maximum = new decimal(8);
 			this.dataBitsUpDown.Minimum = new decimal(5);
 			this.dataBitsUpDown.Name = "dataBitsUpDown";
-			this.dataBitsUpDown.Size = new System.Drawing.Size(60, 20);
+			this.dataBitsUpDown.Size = new Size(60, 20);
 			this.dataBitsUpDown.Value = new decimal(8);
 			// 
 			// parityLabel
 			// 
 			this.parityLabel.AutoSize = true;
-			this.parityLabel.Location = new System.Drawing.Point(336, 12);
+			this.parityLabel.Location = new Point(336, 12);
 			this.parityLabel.Name = "parityLabel";
 			this.parityLabel.Text = "Parity:";
 			// 
 			// parityCombo
 			// 
-			this.parityCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.parityCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 			this.parityCombo.Items.AddRange(Enum.GetNames(typeof(Parity)));
-			this.parityCombo.Location = new System.Drawing.Point(336, 28);
+			this.parityCombo.Location = new Point(336, 28);
 			this.parityCombo.Name = "parityCombo";
-			this.parityCombo.Size = new System.Drawing.Size(80, 21);
+			this.parityCombo.Size = new Size(80, 21);
 			this.parityCombo.Text = "None";
 			// 
 			// stopBitsLabel
 			// 
 			this.stopBitsLabel.AutoSize = true;
-			this.stopBitsLabel.Location = new System.Drawing.Point(424, 12);
+			this.stopBitsLabel.Location = new Point(424, 12);
 			this.stopBitsLabel.Name = "stopBitsLabel";
 			this.stopBitsLabel.Text = "Stop Bits:";
 			// 
 			// stopBitsCombo
 			// 
-			this.stopBitsCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.stopBitsCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 			this.stopBitsCombo.Items.AddRange(new object[] {"One", "OnePointFive", "Two"});
-			this.stopBitsCombo.Location = new System.Drawing.Point(424, 28);
+			this.stopBitsCombo.Location = new Point(424, 28);
 			this.stopBitsCombo.Name = "stopBitsCombo";
-			this.stopBitsCombo.Size = new System.Drawing.Size(100, 21);
+			this.stopBitsCombo.Size = new Size(100, 21);
 			this.stopBitsCombo.Text = "One";
 			// 
 			// handshakeLabel
 			// 
 			this.handshakeLabel.AutoSize = true;
-			this.handshakeLabel.Location = new System.Drawing.Point(532, 12);
+			this.handshakeLabel.Location = new Point(532, 12);
 			this.handshakeLabel.Name = "handshakeLabel";
 			this.handshakeLabel.Text = "Handshake:";
 			// 
 			// handshakeCombo
 			// 
-			this.handshakeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.handshakeCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 			this.handshakeCombo.Items.AddRange(Enum.GetNames(typeof(Handshake)));
-			this.handshakeCombo.Location = new System.Drawing.Point(532, 28);
+			this.handshakeCombo.Location = new Point(532, 28);
 			this.handshakeCombo.Name = "handshakeCombo";
-			this.handshakeCombo.Size = new System.Drawing.Size(140, 21);
+			this.handshakeCombo.Size = new Size(140, 21);
 			this.handshakeCombo.Text = "None";
 			// 
 			// charDelayLabel
 			// 
 			this.charDelayLabel.AutoSize = true;
-			this.charDelayLabel.Location = new System.Drawing.Point(12, 58);
+			this.charDelayLabel.Location = new Point(12, 58);
 			this.charDelayLabel.Name = "charDelayLabel";
 			this.charDelayLabel.Text = "Char Delay (ms):";
 			// 
 			// charDelayUpDown
 			// 
-			this.charDelayUpDown.Location = new System.Drawing.Point(12, 74);
+			this.charDelayUpDown.Location = new Point(12, 74);
 			this.charDelayUpDown.Maximum = new decimal(1000);
 			this.charDelayUpDown.Name = "charDelayUpDown";
-			this.charDelayUpDown.Size = new System.Drawing.Size(100, 20);
+			this.charDelayUpDown.Size = new Size(100, 20);
 			// 
 			// lineDelayLabel
 			// 
 			this.lineDelayLabel.AutoSize = true;
-			this.lineDelayLabel.Location = new System.Drawing.Point(120, 58);
+			this.lineDelayLabel.Location = new Point(120, 58);
 			this.lineDelayLabel.Name = "lineDelayLabel";
 			this.lineDelayLabel.Text = "Line Delay (ms):";
 			// 
 			// lineDelayUpDown
 			// 
-			this.lineDelayUpDown.Location = new System.Drawing.Point(120, 74);
+			this.lineDelayUpDown.Location = new Point(120, 74);
 			this.lineDelayUpDown.Maximum = new decimal(10000);
 			this.lineDelayUpDown.Name = "lineDelayUpDown";
-			this.lineDelayUpDown.Size = new System.Drawing.Size(100, 20);
+			this.lineDelayUpDown.Size = new Size(100, 20);
 			// 
 			// terminatorLabel
 			// 
 			this.terminatorLabel.AutoSize = true;
-			this.terminatorLabel.Location = new System.Drawing.Point(228, 58);
+			this.terminatorLabel.Location = new Point(228, 58);
 			this.terminatorLabel.Name = "terminatorLabel";
 			this.terminatorLabel.Text = "Terminator:";
 			// 
 			// terminatorCombo
 			// 
-			this.terminatorCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.terminatorCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 			this.terminatorCombo.Items.AddRange(new object[] {"CR", "LF", "CR+LF"});
-			this.terminatorCombo.Location = new System.Drawing.Point(228, 74);
+			this.terminatorCombo.Location = new Point(228, 74);
 			this.terminatorCombo.Name = "terminatorCombo";
-			this.terminatorCombo.Size = new System.Drawing.Size(80, 21);
+			this.terminatorCombo.Size = new Size(80, 21);
 			this.terminatorCombo.Text = "CR";
 			// 
 			// connectBtn
 			// 
-			this.connectBtn.Location = new System.Drawing.Point(336, 72);
+			this.connectBtn.Location = new Point(336, 72);
 			this.connectBtn.Name = "connectBtn";
-			this.connectBtn.Size = new System.Drawing.Size(100, 24);
+			this.connectBtn.Size = new Size(100, 24);
 			this.connectBtn.Text = "Connect";
 			this.connectBtn.Click += new System.EventHandler(this.connectBtn_Click);
 			// 
 			// disconnectBtn
 			// 
-			this.disconnectBtn.Location = new System.Drawing.Point(442, 72);
+			this.disconnectBtn.Location = new Point(442, 72);
 			this.disconnectBtn.Name = "disconnectBtn";
-			this.disconnectBtn.Size = new System.Drawing.Size(100, 24);
+			this.disconnectBtn.Size = new Size(100, 24);
 			this.disconnectBtn.Text = "Disconnect";
 			this.disconnectBtn.Click += new System.EventHandler(this.disconnectBtn_Click);
 			// 
 			// inputTextBox
 			// 
-			this.inputTextBox.Location = new System.Drawing.Point(12, 110);
+			this.inputTextBox.Location = new Point(12, 110);
 			this.inputTextBox.Name = "inputTextBox";
-			this.inputTextBox.Size = new System.Drawing.Size(424, 20);
+			this.inputTextBox.Size = new Size(424, 20);
 			// 
 			// sendBtn
 			// 
-			this.sendBtn.Location = new System.Drawing.Point(442, 108);
+			this.sendBtn.Location = new Point(442, 108);
 			this.sendBtn.Name = "sendBtn";
-			this.sendBtn.Size = new System.Drawing.Size(100, 24);
+			this.sendBtn.Size = new Size(100, 24);
 			this.sendBtn.Text = "Send";
 			this.sendBtn.Click += new System.EventHandler(this.sendBtn_Click);
 			// 
 			// sendDataBtn
 			// 
-			this.sendDataBtn.Location = new System.Drawing.Point(548, 108);
+			this.sendDataBtn.Location = new Point(548, 108);
 			this.sendDataBtn.Name = "sendDataBtn";
-			this.sendDataBtn.Size = new System.Drawing.Size(100, 24);
+			this.sendDataBtn.Size = new Size(100, 24);
 			this.sendDataBtn.Text = "Send As Is";
 			this.sendDataBtn.Click += new System.EventHandler(this.sendDataBtn_Click);
 			// 
 			// sendFileBtn
 			// 
-			this.sendFileBtn.Location = new System.Drawing.Point(12, 140);
+			this.sendFileBtn.Location = new Point(12, 140);
 			this.sendFileBtn.Name = "sendFileBtn";
-			this.sendFileBtn.Size = new System.Drawing.Size(100, 24);
+			this.sendFileBtn.Size = new Size(100, 24);
 			this.sendFileBtn.Text = "Send File...";
 			this.sendFileBtn.Click += new System.EventHandler(this.sendFileBtn_Click);
 			// 
 			// firmwareBtn
 			// 
-			this.firmwareBtn.Location = new System.Drawing.Point(118, 140);
+			this.firmwareBtn.Location = new Point(118, 140);
 			this.firmwareBtn.Name = "firmwareBtn";
-			this.firmwareBtn.Size = new System.Drawing.Size(120, 24);
+			this.firmwareBtn.Size = new Size(120, 24);
 			this.firmwareBtn.Text = "Update Firmware...";
 			this.firmwareBtn.Click += new System.EventHandler(this.firmwareBtn_Click);
 			// 
 			// clearBtn
 			// 
-			this.clearBtn.Location = new System.Drawing.Point(244, 140);
+			this.clearBtn.Location = new Point(244, 140);
 			this.clearBtn.Name = "clearBtn";
-			this.clearBtn.Size = new System.Drawing.Size(100, 24);
+			this.clearBtn.Size = new Size(100, 24);
 			this.clearBtn.Text = "Clear";
 			this.clearBtn.Click += new System.EventHandler(this.clearBtn_Click);
 			// 
 			// captureBtn
 			// 
-			this.captureBtn.Location = new System.Drawing.Point(350, 140);
+			this.captureBtn.Location = new Point(350, 140);
 			this.captureBtn.Name = "captureBtn";
-			this.captureBtn.Size = new System.Drawing.Size(100, 24);
+			this.captureBtn.Size = new Size(100, 24);
 			this.captureBtn.Text = "Capture...";
 			this.captureBtn.Click += new System.EventHandler(this.captureBtn_Click);
 			// 
 			// receivedTextBox
 			// 
-			this.receivedTextBox.Location = new System.Drawing.Point(12, 174);
+			this.receivedTextBox.Location = new Point(12, 174);
 			this.receivedTextBox.Multiline = true;
 			this.receivedTextBox.Name = "receivedTextBox";
 			this.receivedTextBox.ReadOnly = true;
-			this.receivedTextBox.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
-			this.receivedTextBox.Size = new System.Drawing.Size(660, 220);
+			this.receivedTextBox.ScrollBars = ScrollBars.Vertical;
+			this.receivedTextBox.Size = new Size(660, 220);
 			// 
 			// sentTextBox
 			// 
-			this.sentTextBox.Location = new System.Drawing.Point(12, 402);
+			this.sentTextBox.Location = new Point(12, 402);
 			this.sentTextBox.Multiline = true;
 			this.sentTextBox.Name = "sentTextBox";
 			this.sentTextBox.ReadOnly = true;
-			this.sentTextBox.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
-			this.sentTextBox.Size = new System.Drawing.Size(660, 90);
+			this.sentTextBox.ScrollBars = ScrollBars.Vertical;
+			this.sentTextBox.Size = new Size(660, 90);
 			// 
 			// statusLabel
 			// 
 			this.statusLabel.AutoSize = true;
-			this.statusLabel.Location = new System.Drawing.Point(12, 500);
+			this.statusLabel.Location = new Point(12, 500);
 			this.statusLabel.Name = "statusLabel";
 			// 
 			// statusTimer
@@ -352,45 +349,21 @@ namespace WelveVia
 			// 
 			// MainForm
 			// 
-			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.ClientSize = new System.Drawing.Size(684, 522);
-			this.Controls.Add(this.portLabel);
-			this.Controls.Add(this.portCombo);
-			this.Controls.Add(this.baudLabel);
-			this.Controls.Add(this.baudCombo);
-			this.Controls.Add(this.dataBitsLabel);
-			this.Controls.Add(this.dataBitsUpDown);
-			this.Controls.Add(this.parityLabel);
-			this.Controls.Add(this.parityCombo);
-			this.Controls.Add(this.stopBitsLabel);
-			this.Controls.Add(this.stopBitsCombo);
-			this.Controls.Add(this.handshakeLabel);
-			this.Controls.Add(this.handshakeCombo);
-			this.Controls.Add(this.charDelayLabel);
-			this.Controls.Add(this.charDelayUpDown);
-			this.Controls.Add(this.lineDelayLabel);
-			this.Controls.Add(this.lineDelayUpDown);
-			this.Controls.Add(this.terminatorLabel);
-			this.Controls.Add(this.terminatorCombo);
-			this.Controls.Add(this.connectBtn);
-			this.Controls.Add(this.disconnectBtn);
-			this.Controls.Add(this.inputTextBox);
-			this.Controls.Add(this.sendBtn);
-			this.Controls.Add(this.sendDataBtn);
-			this.Controls.Add(this.sendFileBtn);
-			this.Controls.Add(this.firmwareBtn);
-			this.Controls.Add(this.clearBtn);
-			this.Controls.Add(this.captureBtn);
-			this.Controls.Add(this.receivedTextBox);
-			this.Controls.Add(this.sentTextBox);
-			this.Controls.Add(this.statusLabel);
+			this.AutoScaleDimensions = new SizeF(6F, 13F);
+			this.AutoScaleMode = AutoScaleMode.Font;
+			this.ClientSize = new Size(684, 522);
+			this.Controls.AddRange(new Control[] {
+				this.portLabel, this.portCombo, this.baudLabel, this.baudCombo, this.dataBitsLabel,
+				this.dataBitsUpDown, this.parityLabel, this.parityCombo, this.stopBitsLabel,
+				this.stopBitsCombo, this.handshakeLabel, this.handshakeCombo, this.charDelayLabel,
+				this.charDelayUpDown, this.lineDelayLabel, this.lineDelayUpDown,
+				this.terminatorLabel, this.terminatorCombo, this.connectBtn, this.disconnectBtn,
+				this.inputTextBox, this.sendBtn, this.sendDataBtn, this.sendFileBtn,
+				this.firmwareBtn, this.clearBtn, this.captureBtn, this.receivedTextBox,
+				this.sentTextBox, this.statusLabel});
 			this.Name = "MainForm";
 			this.Text = "WelveVia";
-			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
-			((System.ComponentModel.ISupportInitialize)(this.dataBitsUpDown)).EndInit();
-			((System.ComponentModel.ISupportInitialize)(this.charDelayUpDown)).EndInit();
-			((System.ComponentModel.ISupportInitialize)(this.lineDelayUpDown)).EndInit();
+			this.FormClosing += new FormClosingEventHandler(this.MainForm_FormClosing);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 
@@ -485,7 +458,7 @@ namespace WelveVia
 		{
 			OpenFileDialog choose = new OpenFileDialog();
 
-			if (choose.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+			if (choose.ShowDialog() == DialogResult.OK)
 				return choose.FileName;
 			return "";
 		}
@@ -534,7 +507,7 @@ namespace WelveVia
 			}
 		}
 
-		private void MainForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
+		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			// The receive thread keeps the process alive until the port is disconnected.
 			if (this.terminal.Connected)
