@@ -9,7 +9,8 @@ export DEVICE_PORT=${DEVICE_PORT:-$here/ttyDEVICE}
 if [ ! -f "$here/ptymodem.so" ] || [ "$here/ptymodem.c" -nt "$here/ptymodem.so" ]; then
 	gcc -shared -fPIC -O2 -o "$here/ptymodem.so" "$here/ptymodem.c" -ldl
 fi
-rm -f "$DEVICE_PORT"
+# A link left by an earlier run would end the wait below too early.
+[ -L "$DEVICE_PORT" ] && rm -f "$DEVICE_PORT"
 socat "PTY,link=$DEVICE_PORT,raw,echo=0" EXEC:cat &
 socat_pid=$!
 trap 'kill $socat_pid 2>/dev/null || true' EXIT
