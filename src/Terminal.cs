@@ -125,17 +125,22 @@ namespace WelveVia
 					{
 						//Acquire Mutex
 						_mutx.WaitOne();
-
-						//Read any bytes available and append to response string
-						while (_myCom.BytesToRead > 0)
+						try
 						{
-							char b = (char)_myCom.ReadChar();
-							// Drops XOFF (19), XON (17) and NUL characters.
-							if  (!(b.Equals((char)19) || b.Equals((char)17) || b.Equals((char)0)))
-								_responseString += b.ToString();
+							//Read any bytes available and append to response string
+							while (_myCom.BytesToRead > 0)
+							{
+								char b = (char)_myCom.ReadChar();
+								// Drops XOFF (19), XON (17) and NUL characters.
+								if  (!(b.Equals((char)19) || b.Equals((char)17) || b.Equals((char)0)))
+									_responseString += b.ToString();
+							}
 						}
-						//Release Mutex
-						_mutx.ReleaseMutex();
+						finally
+						{
+							//Release Mutex
+							_mutx.ReleaseMutex();
+						}
 						//Let the clock update
 						System.Threading.Thread.Sleep(50);
 					}
@@ -150,6 +155,10 @@ namespace WelveVia
 			{
 				if (_receiveThread != null)
 					_receiveThread = null;
+			}
+			catch (System.InvalidOperationException)
+			{
+				// BytesToRead and ReadChar on a port that is already closed raise this; the thread ends.
 			}
 		}
 

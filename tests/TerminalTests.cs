@@ -94,8 +94,8 @@ namespace WelveVia.Tests
 		public void DisconnectClosesAndPortConnectsAgain()
 		{
 			Connect(0, 0);
-			// As a user would, disconnect once the device has answered the wake-up CR: an abort
-			// while Receive is mid-read abandons the mutex.
+			// Disconnect once the device has answered the wake-up CR: in the test host, Mono can lose
+			// a thread that is aborted mid-read, and the mutex with it.
 			WaitForReceived("\r");
 			_terminal.DataLoggerDisconnect();
 			Assert.False(_terminal.Connected);
