@@ -324,7 +324,7 @@ namespace WelveVia
 
 			_myCom.Close();
 
-			if (!_myCom.IsOpen)
+			if (!_myCom.IsOpen && _receiveThread != null)
 				_receiveThread.Abort();
 
 			_myTimer.Stop();
