@@ -188,12 +188,16 @@ namespace WelveVia
 							System.Threading.Thread.Sleep(_interLineDelay);
 							txt = myReader.ReadLine();
 						}
-						myReader.Close();
 					}
 				}
 				catch (Exception ex)
 				{
 					string msg = ex.Message;
+				}
+				finally
+				{
+					if (myReader != null)
+						myReader.Close();
 				}
 			}
 			catch (IOException)
