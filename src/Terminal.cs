@@ -101,9 +101,8 @@ namespace WelveVia
 					UpdateResponseText(_responseText);
 				}				
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string s = ex.Message;
 			}
 			//Release Mutex
 			_mutx.ReleaseMutex();
@@ -190,9 +189,8 @@ namespace WelveVia
 						}
 					}
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					string msg = ex.Message;
 				}
 				finally
 				{
@@ -208,14 +206,12 @@ namespace WelveVia
 
 		private void SendChars(string serTxt)
 		{
-			char theByte;
 			char[] theBytes;
 			
 			foreach (char letter in serTxt)
 			{
-				theByte = letter;
 				theBytes = new char[1];
-				theBytes[0] = theByte;
+				theBytes[0] = letter;
 				// The delay follows every character, the last one included. For example, 10
 				// characters at 20 ms take about 200 ms plus transmission time.
 				_myCom.Write(theBytes, 0, 1);
@@ -358,9 +354,8 @@ namespace WelveVia
 					UpdateSentText(txt+"\r\n");
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string s = ex.Message;
 				throw;
 			}
 			finally
@@ -407,9 +402,8 @@ namespace WelveVia
 					UpdateSentText(txt + "\r\n");
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string s = ex.Message;
 				throw;
 			}
 		}
