@@ -48,7 +48,7 @@ namespace WelveVia
 		/// Static, so every Terminal instance serializes on it. A Mutex must be released on the
 		/// thread that acquired it.
 		/// </summary>
-		private static Mutex _mutx = new System.Threading.Mutex();
+		private static Mutex _mutex = new System.Threading.Mutex();
 
 		public event TextUpdateEventHandler RecvdTextEvent;
 		public event TextUpdateEventHandler SentTextEvent;
@@ -89,7 +89,7 @@ namespace WelveVia
 		private void _myTimer_Elapsed(object sender, ElapsedEventArgs e)
 		{
 			//Acquire Mutex
-			_mutx.WaitOne();
+			_mutex.WaitOne();
 			try
 			{
 				if (_responseString != "")
@@ -105,7 +105,7 @@ namespace WelveVia
 			{
 			}
 			//Release Mutex
-			_mutx.ReleaseMutex();
+			_mutex.ReleaseMutex();
 		}
 
 		/// <summary>
@@ -123,7 +123,7 @@ namespace WelveVia
 					else
 					{
 						//Acquire Mutex
-						_mutx.WaitOne();
+						_mutex.WaitOne();
 						try
 						{
 							//Read any bytes available and append to response string
@@ -138,7 +138,7 @@ namespace WelveVia
 						finally
 						{
 							//Release Mutex
-							_mutx.ReleaseMutex();
+							_mutex.ReleaseMutex();
 						}
 						//Let the clock update
 						System.Threading.Thread.Sleep(50);
@@ -309,10 +309,10 @@ namespace WelveVia
 
 		public void ClearResponse()
 		{
-			_mutx.WaitOne();
+			_mutex.WaitOne();
 			_responseText = "";
 			_responseString = "";
-			_mutx.ReleaseMutex();
+			_mutex.ReleaseMutex();
 		}
 
 		//End an existing serial port connection
@@ -337,7 +337,7 @@ namespace WelveVia
 			try
 			{
 				//Acquire Mutex
-				_mutx.WaitOne();
+				_mutex.WaitOne();
 				//Send the data
 				if (_myCom.IsOpen)
 				{
@@ -361,7 +361,7 @@ namespace WelveVia
 			finally
 			{
 				//Release Mutex
-				_mutx.ReleaseMutex();
+				_mutex.ReleaseMutex();
 			}
 		}
 
