@@ -7,7 +7,7 @@ using System.IO.Ports;
 namespace WelveVia
 {
 	/// <summary>
-	/// The main window: the port settings and every job of the one Terminal it keeps.
+	/// The main window: the port settings and the controls of the one Terminal it keeps.
 	/// </summary>
 	public class MainForm : System.Windows.Forms.Form
 	{

@@ -6,7 +6,7 @@ using Xunit;
 namespace WelveVia.Tests
 {
 	/// <summary>
-	/// Terminal's jobs on the echo device. Dispose disconnects, so a failed test still lets the
+	/// Terminal on the echo device. Dispose disconnects, so a failed test still lets the
 	/// receive thread end.
 	/// </summary>
 	public class TerminalTests : IDisposable
